@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Nucleon 
+{
+	public class SpriteCollection : List<Sprite>
+	{
+		public SpriteCollection()
+		{
+		}
+	}
+}

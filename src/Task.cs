@@ -100,7 +100,7 @@ namespace Nucleon
 			/// Normalized when non-zero, so tasks scale it by magnitude alone.
 			/// </summary>
 			Vector3 m_direction = Vector3.Zero;	// Direction in which task should act on character, if any. Provided by task originator, not task itself.
-			Duration m_duration = new Duration ();	// Entire duration of task, in seconds. Any negative number indicates that task persists indefinitely.
+			Duration m_duration = new Duration ();	// Entire duration of task, in seconds. Infinite when the task persists until it completes itself; a negative number means the time is used up.
 			Magnitude m_magnitude = new Magnitude ();	// Magnitude of task. Meaning depends on task; may be time, distance, or some entirely custom measurement altogether.
 			
 			public Info (Task.Function task)

@@ -1571,7 +1571,7 @@ namespace Nucleon
                 return new Cause(tangible, e);
             }
 
-            public static Cause construct(Sprite sprite, Event e, int fade_rate, float white_duration)
+            public static Cause construct(Sprite sprite, Event e, int fade_rate, float white_duration = 0)
             {
                 if (m_recycle_stack.Count > 0)
                 {

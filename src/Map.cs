@@ -1518,10 +1518,7 @@ namespace Nucleon
                 Vector2 move_direction = MathExt.get_vector( modified_theta );
 
                 {
-                    Color new_color = new Color( color.R, color.B, color.G, MENU_BACKGROUND_FADE_RATE );
-                    new_color.R += 50;
-                    new_color.G += 50;
-                    new_color.B += 50;
+                    Color new_color = new Color( Math.Min( color.R + 50, 255 ), Math.Min( color.G + 50, 255 ), Math.Min( color.B + 50, 255 ), MENU_BACKGROUND_FADE_RATE );
                     string texture_name = "star_dust_0" + (Global.random.Next( 3 ) + 1).ToString();
 
                     spawn_particle_effect( texture_name, 1, ParticleEffect.Type.INNER_RING, position, new Vector3( move_direction, 0 ), new_color, get_jitter_speed_scale() * modified_speed, modified_scale_ratio, (PARTICLE_EFFECT_LIFE_DURATION + real_life_duration_jitter) * PARTICLE_EFFECT_INNER_RING_LIFE_DURATION_RATIO, modified_fade_duration_ratio );

@@ -26,6 +26,7 @@ namespace Nucleon
       Ramming,
       Fading,
       Dying,
+      Nothing = Idle,
     };
 
     private const State BEGIN_STATE = State.Idle;

@@ -1358,15 +1358,16 @@ namespace Nucleon
             
             SaveGameData data;
 
-            // Only IOException is caught here, so a malformed file throws out of the worker.
+            // A malformed file leaves the high score as it was.
             try
             {
                 data = (SaveGameData)serial.Deserialize(file);
             }
-            catch (IOException ex)
+            catch (Exception ex)
             {
                 container.Dispose();
                 file.Close();
+                complete_storage_action();
                 return;
             }
             // load data

@@ -758,7 +758,7 @@ namespace Nucleon
                                 break;
                         } // endof switch - menu actions
                     } // activation control in the menu
-                    if (Global.get_map().m_game_session_started)
+                    else if (Global.get_map().m_game_session_started)
                     {
                         SetPrescense(GamerPresenceMode.Score);
                         // The trial screen comes first and stops normal play. Once the marketplace

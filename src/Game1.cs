@@ -1156,9 +1156,9 @@ namespace Nucleon
             sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             Global.get_map().resize_map(null, null);
 
-            // render_width and render_height are at least 1 for any real window, so the scale is
-            // normally 1. The map offset is applied only when the scale drops below 1.
-            float scale = (float)Math.Min(Math.Min(render_width, render_height), 1.0f);
+            // The map's fitting scale only ever shrinks the scene, so a larger window still draws
+            // at 1. The map offset is applied only when the scale drops below 1.
+            float scale = (float)Math.Min(Global.get_map().get_scale().X, 1.0f);
             Vector2 sprite_matrix = new Vector2(scale, scale);
             Vector2 position_offset = scale < 1.0f ? Global.get_map().get_position_offset() : Vector2.Zero;
 

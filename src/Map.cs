@@ -1109,7 +1109,7 @@ namespace Nucleon
                 {
                     // The first battery fills over the first half of the charge. Example: a charge
                     // of 0.5 gives 135 + 2 * 206 = 547, and it stays there above that.
-                    bar.set_capacitor_bar_width(135 + 2 * (int)(413f * Global.player_1.get_character().apoc_charge));
+                    bar.set_capacitor_bar_width(135 + 2 * (int)(413f * Math.Min( Global.player_1.get_character().apoc_charge, 0.5f )));
                     if (Global.player_1.get_character().apoc_charge >= apoc_energy_used_per_attack)
                     {
                         // highlight_full counts milliseconds. 0 to 199 shows the full-charge color

@@ -180,6 +180,48 @@ namespace Nucleon.Tests
             m_releases.Add(() => GamePadStandIn.set_button(sdl_button, false));
         }
 
+        public IEnumerable<int> hold_for(Keys key, double duration)
+        {
+            hold(key, true);
+            double pressed = seconds;
+            while (seconds < pressed + duration) yield return 1;
+            hold(key, false);
+            yield return 2;
+        }
+
+        public IEnumerable<int> wait(double duration)
+        {
+            double start = seconds;
+            while (seconds < start + duration) yield return 1;
+        }
+
+        public static Character electron
+        {
+            get { return Global.player_1.get_character(); }
+        }
+
+        /// <summary>
+        /// Where the storage stand-in keeps the game's save file in this run.
+        /// </summary>
+        public static string save_file
+        {
+            get { return Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Nucleon", "highscores.sav"); }
+        }
+
+        public static float saved_score()
+        {
+            try
+            {
+                string text = File.ReadAllText(save_file);
+                int start = text.IndexOf("<Score>") + 7;
+                return float.Parse(text.Substring(start, text.IndexOf("</Score>") - start), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception)
+            {
+                return float.NaN;
+            }
+        }
+
         public Color pixel(int x, int y)
         {
             Color[] data = new Color[1];

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -59,20 +60,11 @@ namespace Nucleon.Tests
 
         /// <summary>
         /// Plays one run of the game to the end of the script (or until the game exits) in a process
-        /// of its own, as the program runs, with the gamepad stand-in and no sound card. The save
-        /// folder is data_home, or a new empty one.
+        /// of its own, as the program runs. The save folder is data_home, or a new empty one.
         /// </summary>
         public static void play(Func<GameRun, IEnumerable<int>> script, string data_home = null)
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            start.ArgumentList.Add(typeof(GameRun).Assembly.Location);
-            start.ArgumentList.Add(script.Method.DeclaringType.FullName);
-            start.ArgumentList.Add(script.Method.Name);
-            start.Environment["XDG_DATA_HOME"] = data_home ?? new_data_home();
-            start.Environment[GamePadStandIn.VARIABLE] = "1";
-            start.Environment["ALSOFT_DRIVERS"] = "null";
-
-            using (Process process = Process.Start(start))
+            using (Process process = launch(script.Method, data_home))
             {
                 Task<string> output = process.StandardOutput.ReadToEndAsync();
                 Task<string> errors = process.StandardError.ReadToEndAsync();
@@ -86,13 +78,37 @@ namespace Nucleon.Tests
         }
 
         /// <summary>
-        /// The process that play starts: runs the named script against a new Game1.
+        /// Starts this assembly's Main on the method, with the README's settings for a machine with
+        /// no sound card and no gamepad under Xvfb.
+        /// </summary>
+        public static Process launch(MethodInfo method, string data_home = null)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            start.ArgumentList.Add(typeof(GameRun).Assembly.Location);
+            start.ArgumentList.Add(method.DeclaringType.FullName);
+            start.ArgumentList.Add(method.Name);
+            start.Environment["XDG_DATA_HOME"] = data_home ?? new_data_home();
+            start.Environment[GamePadStandIn.VARIABLE] = "1";
+            start.Environment["ALSOFT_DRIVERS"] = "null";
+            start.Environment["SDL_VIDEO_X11_FORCE_EGL"] = "1";
+            start.Environment["LD_PRELOAD"] = "libGLdispatch.so.0";
+            return Process.Start(start);
+        }
+
+        /// <summary>
+        /// The process that launch starts: runs the named script against a new Game1, or the named
+        /// method as it is.
         /// </summary>
         public static int Main(string[] args)
         {
             MethodInfo method = typeof(GameRun).Assembly.GetType(args[0]).GetMethod(args[1], BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
             try
             {
+                if (method.GetParameters().Length == 0)
+                {
+                    method.Invoke(null, null);
+                    return 0;
+                }
                 using (Game1 game = new Game1())
                 {
                     GameRun run = new GameRun(game, (Func<GameRun, IEnumerable<int>>)method.CreateDelegate(typeof(Func<GameRun, IEnumerable<int>>)));
@@ -235,6 +251,13 @@ namespace Nucleon.Tests
             Color[] data = new Color[w * h];
             GraphicsDevice.GetBackBufferData(data);
             using (var t = new Texture2D(GraphicsDevice, w, h)) { t.SetData(data); using (var f = System.IO.File.Create(path)) t.SaveAsPng(f, w, h); }
+        }
+
+        public bool has_text(Rectangle region, Color font)
+        {
+            Color[] data = new Color[region.Width * region.Height];
+            GraphicsDevice.GetBackBufferData(region, data, 0, data.Length);
+            return data.Any(color => near(color, font));
         }
 
         public static bool near(Color a, Color b)

@@ -38,13 +38,6 @@ namespace Nucleon.Tests
                 GameRun.near(run.pixel(640, GameRun.MENU_ROWS[2] + 20), GameRun.HIGHLIGHTED);
         }
 
-        private static bool has_text(GameRun run, Rectangle region, Color font)
-        {
-            Color[] data = new Color[region.Width * region.Height];
-            run.GraphicsDevice.GetBackBufferData(region, data, 0, data.Length);
-            return data.Any(color => GameRun.near(color, font));
-        }
-
         [Fact]
         public void Start_game_loads_a_session_that_runs()
         {
@@ -119,12 +112,12 @@ namespace Nucleon.Tests
         private static IEnumerable<int> ram(GameRun run)
         {
             foreach (int frames in run.start_session()) yield return frames;
-            Assert.False(has_text(run, new Rectangle(95, 235, 200, 50), FONT));
+            Assert.False(run.has_text(new Rectangle(95, 235, 200, 50), FONT));
             foreach (int frames in ram_alphas(run, 3)) yield return frames;
 
             // Each kill in a chain is worth 0.1 more of an alpha than the one before.
             Assert.InRange(Global.Score, ALPHA_WORTH * 3.3f - 1, ALPHA_WORTH * 3.3f + 1);
-            Assert.True(has_text(run, new Rectangle(95, 235, 200, 50), FONT));
+            Assert.True(run.has_text(new Rectangle(95, 235, 200, 50), FONT));
             Assert.True(GameRun.electron.apoc_charge > 0f);
         }
 
@@ -274,7 +267,7 @@ namespace Nucleon.Tests
             while (map.m_game_session_started) yield return 1;
             foreach (int frames in run.to_menu()) yield return frames;
             Assert.Equal(score, Global.Score);
-            Assert.True(has_text(run, new Rectangle(290, 77, 100, 25), MENU_FONT));
+            Assert.True(run.has_text(new Rectangle(290, 77, 100, 25), MENU_FONT));
             while (GameRun.saved_score() != score) yield return 1;
         }
 

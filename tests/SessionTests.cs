@@ -135,7 +135,8 @@ namespace Nucleon.Tests
         }
 
         /// <summary>
-        /// The share of white points, on a 20 px grid, whose distance from centre lies in the range.
+        /// The share of white points, on a 20 px grid, whose distance from centre lies in the range
+        /// (0 where the range is off screen).
         /// </summary>
         private static float white_share(Color[] screen, Vector2 centre, float from, float to)
         {
@@ -151,7 +152,7 @@ namespace Nucleon.Tests
                     if (color.R == 255 && color.G == 255 && color.B == 255) white++;
                 }
             }
-            return (float)white / points;
+            return points == 0 ? 0f : (float)white / points;
         }
 
         private static IEnumerable<int> apocalypse(GameRun run)
@@ -178,7 +179,7 @@ namespace Nucleon.Tests
                 // The blast is drawn white to its radius (the electron on top aside), and the scene
                 // stays drawn outside it.
                 float radius = GameRun.electron.apoc_radius;
-                if (radius > 100 && radius < 750)
+                if (radius > 100)
                 {
                     Color[] screen = new Color[1280 * 720];
                     run.GraphicsDevice.GetBackBufferData(screen);

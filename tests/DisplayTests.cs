@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -27,22 +26,13 @@ namespace Nucleon.Tests
             Sprite sprite = new Sprite(run.game.Content, "Pixel");
             sprite.set_position(30, 40, 0);
 
-            RenderTarget2D target = new RenderTarget2D(run.GraphicsDevice, 1280, 720);
-            SpriteBatch sprite_batch = new SpriteBatch(run.GraphicsDevice);
-            run.GraphicsDevice.SetRenderTarget(target);
-            run.GraphicsDevice.Clear(Color.Black);
-            sprite_batch.Begin();
-            sprite.Draw(camera, sprite_batch);
-            sprite_batch.End();
-            run.GraphicsDevice.SetRenderTarget(null);
-            Color[] window = new Color[1280 * 720];
-            target.GetData(window);
+            Color[] window = run.draw_alone(sprite, camera);
 
             // (30 + 100) * 2 + 10 = 270 and (40 + 50) * 2 + 20 = 200, two pixels wide at zoom 2.
             int first = System.Array.IndexOf(window, Color.White);
             Assert.Equal(200 * 1280 + 270, first);
             Assert.Equal(Color.White, window[201 * 1280 + 271]);
-            Assert.Equal(Color.Black, window[202 * 1280 + 272]);
+            Assert.Equal(Color.Transparent, window[202 * 1280 + 272]);
 
             Mouse.SetPosition(270, 200);
             yield return 3;

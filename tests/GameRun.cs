@@ -125,6 +125,14 @@ namespace Nucleon.Tests
             }
         }
 
+        public static string data_home_with_save(string contents)
+        {
+            string data_home = new_data_home();
+            Directory.CreateDirectory(Path.Combine(data_home, "Nucleon"));
+            File.WriteAllText(Path.Combine(data_home, "Nucleon", "highscores.sav"), contents);
+            return data_home;
+        }
+
         public static string new_data_home()
         {
             string folder = Path.Combine(Path.GetTempPath(), "nucleon-tests", Guid.NewGuid().ToString());
@@ -251,6 +259,24 @@ namespace Nucleon.Tests
             Color[] data = new Color[w * h];
             GraphicsDevice.GetBackBufferData(data);
             using (var t = new Texture2D(GraphicsDevice, w, h)) { t.SetData(data); using (var f = System.IO.File.Create(path)) t.SaveAsPng(f, w, h); }
+        }
+
+        /// <summary>
+        /// Draws the sprite by itself, through the camera, onto a clear 1280x720 target.
+        /// </summary>
+        public Color[] draw_alone(Sprite sprite, Camera.Info camera)
+        {
+            RenderTarget2D target = new RenderTarget2D(GraphicsDevice, 1280, 720);
+            SpriteBatch sprite_batch = new SpriteBatch(GraphicsDevice);
+            GraphicsDevice.SetRenderTarget(target);
+            GraphicsDevice.Clear(Color.Transparent);
+            sprite_batch.Begin();
+            sprite.Draw(camera, sprite_batch);
+            sprite_batch.End();
+            GraphicsDevice.SetRenderTarget(null);
+            Color[] drawn = new Color[1280 * 720];
+            target.GetData(drawn);
+            return drawn;
         }
 
         public bool has_text(Rectangle region, Color font)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -54,10 +53,7 @@ namespace Nucleon.Tests
         [Fact]
         public void Press_start_loads_the_high_score_and_fades_the_buttons_in_one_by_one()
         {
-            string data_home = GameRun.new_data_home();
-            Directory.CreateDirectory(Path.Combine(data_home, "Nucleon"));
-            File.WriteAllText(Path.Combine(data_home, "Nucleon", "highscores.sav"), "<?xml version=\"1.0\"?><SaveGameData><Score>1234</Score></SaveGameData>");
-            GameRun.play(press_start, data_home);
+            GameRun.play(press_start, GameRun.data_home_with_save("<?xml version=\"1.0\"?><SaveGameData><Score>1234</Score></SaveGameData>"));
         }
 
         private static IEnumerable<int> press_start(GameRun run)

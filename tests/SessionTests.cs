@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -335,16 +334,7 @@ namespace Nucleon.Tests
 
             // The bar alone, as the HUD draws it, at 0.18 scale from x 110.
             Sprite bar = Global.get_map().get_gui()[1];
-            RenderTarget2D target = new RenderTarget2D(run.GraphicsDevice, 1280, 720);
-            SpriteBatch sprite_batch = new SpriteBatch(run.GraphicsDevice);
-            run.GraphicsDevice.SetRenderTarget(target);
-            run.GraphicsDevice.Clear(Color.Transparent);
-            sprite_batch.Begin();
-            bar.Draw(new Camera.Info(), sprite_batch);
-            sprite_batch.End();
-            run.GraphicsDevice.SetRenderTarget(null);
-            Color[] row = new Color[1280];
-            target.GetData(0, new Rectangle(0, 510, 1280, 1), row, 0, row.Length);
+            Color[] row = run.draw_alone(bar, new Camera.Info()).Skip(510 * 1280).Take(1280).ToArray();
             int right_edge = System.Array.FindLastIndex(row, color => color.A > 0);
             Assert.InRange(right_edge, 110 + 0.18f * 547 - 2, 110 + 0.18f * 547 + 2);
         }

@@ -49,10 +49,7 @@ namespace Nucleon.Tests
         [Fact]
         public void A_malformed_save_file_leaves_the_game_running_with_its_high_score()
         {
-            string data_home = GameRun.new_data_home();
-            Directory.CreateDirectory(Path.Combine(data_home, "Nucleon"));
-            File.WriteAllText(Path.Combine(data_home, "Nucleon", "highscores.sav"), "<?xml version=\"1.0\"?><SaveGameData><Sco");
-            GameRun.play(malformed, data_home);
+            GameRun.play(malformed, GameRun.data_home_with_save("<?xml version=\"1.0\"?><SaveGameData><Sco"));
         }
 
         private static IEnumerable<int> malformed(GameRun run)

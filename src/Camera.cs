@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -73,11 +74,7 @@ namespace Nucleon
             float right = scene_width;
             float bottom = scene_height;
 
-            SpriteCollection sprites = new SpriteCollection();
-            sprites.Add(focus);
-            sprites.AddRange(sprites_of_interest);
-
-            foreach (Sprite sprite in sprites)
+            foreach (Sprite sprite in sprites_of_interest.Prepend(focus))
             {
                 Vector2 position = sprite.get_planar_position();
                 if (position.X < left) left = position.X;

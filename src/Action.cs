@@ -1334,6 +1334,8 @@ namespace Nucleon
             {
                 m_action = action;
                 m_current_action = action;
+                m_beginning_delay = beginning_delay;
+                m_ending_delay = ending_delay;
                 m_action_delay = action_delay;
                 m_collision_planar_distance_offset = collision_planar_distance_offset;
                 m_collision_height_offset = collision_height_offset;
@@ -1409,11 +1411,13 @@ namespace Nucleon
             }
 
             /// <summary>
-            /// Starts a fresh run from the configured handler and duration. This does not reset the
-            /// success or continuing flags.
+            /// Starts a fresh run from the configured handler and duration, with the success and
+            /// continuing flags cleared.
             /// </summary>
             public void execute(Character character, CallState call_state)
             {
+                m_has_successfully_executed = false;
+                m_is_continuing_action_series = false;
                 m_current_action = m_action;
                 m_call_state = call_state;
                 m_current_duration.Value = m_duration.Value;

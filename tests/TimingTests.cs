@@ -58,6 +58,46 @@ namespace Nucleon.Tests
         }
 
         [Fact]
+        public void A_copied_series_waits_out_the_delay_before_its_timed_action()
+        {
+            Character character = Character.construct();
+            List<float> timed_frames = new List<float>();
+            Action.Function timed = null;
+            timed = (c, call_state, elapsed_time, info) => { info.set_successfully_executed(c); timed_frames.Add(elapsed_time); return timed; };
+            Action.Series series = new Action.Series();
+            series.add(new Action.Info(0.2f, 0f, 0f, timed, 1f, 0f, 0.25f, Character.State.Nothing, new CollisionVolume(), 0f, 0f));
+            Action.Series copy = series.copy();
+            copy.execute(character, Action.CallState.NEW);
+            copy.Update(frame(0.1f), character);
+            Assert.Empty(timed_frames);
+            copy.Update(frame(0.15f), character);
+            Assert.Equal(0.05f, Assert.Single(timed_frames), 4);
+        }
+
+        [Fact]
+        public void A_series_run_again_checks_its_start_rules_afresh()
+        {
+            Character character = Character.construct();
+            bool allowed = true;
+            int next_calls = 0;
+            Action.Function head = (c, call_state, elapsed_time, info) => { if (allowed) info.set_successfully_executed(c); return Action.Complete; };
+            Action.Function next = (c, call_state, elapsed_time, info) => { info.set_successfully_executed(c); c.set_animation_state(Character.State.Running); next_calls++; return Action.Complete; };
+            Action.Series series = new Action.Series();
+            series.add(new Action.Info(head));
+            series.add(new Action.Info(next));
+            series.execute(character, Action.CallState.NEW);
+            series.Update(frame(1f / 60), character);
+            Assert.Equal(1, next_calls);
+
+            // The head's start rules now fail, so the rest of the series is cancelled.
+            allowed = false;
+            series.execute(character, Action.CallState.NEW);
+            series.Update(frame(1f / 60), character);
+            Assert.Equal(1, next_calls);
+            Assert.True(series.is_done_executing());
+        }
+
+        [Fact]
         public void A_push_back_moves_the_character_by_its_whole_magnitude_over_several_frames()
         {
             Character character = Character.construct();

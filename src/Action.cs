@@ -574,7 +574,7 @@ namespace Nucleon
                 // direction when standing on the exact center.
                 if (radiation_source == Vector2.Zero) { radiation_source = new Vector2(-0.00001f, 0.0f); }
                 displacement = -radiation_source;
-                radiation_position = Global.get_map().MAP_RADIUS * -radiation_source;
+                radiation_position = Global.get_map().get_center() - Global.get_map().MAP_RADIUS * Vector2.Normalize(radiation_source);
                 victim = null;
 
                 // Dashing to the edge with no victim ends the kill chain, so the combo multiplier
@@ -606,9 +606,9 @@ namespace Nucleon
 
                     // Plays the ready cue only when this kill takes the charge past a whole
                     // multiple of the per-attack cost. For example, with a cost of 0.5, a charge
-                    // of 0.4 and a rate of 0.2: floor(0.8) is 0 and floor(1.2) is 1, so the cue
-                    // plays.
-                    if (Math.Floor(character.apoc_charge / Map.apoc_energy_used_per_attack) < Math.Floor((character.apoc_charge + Global.get_map().apoc_charge_rate) / Map.apoc_energy_used_per_attack))
+                    // of 0.4 and a rate of 0.2 at a multiplier of 1: floor(0.8) is 0 and floor(1.2)
+                    // is 1, so the cue plays.
+                    if (Math.Floor(character.apoc_charge / Map.apoc_energy_used_per_attack) < Math.Floor((character.apoc_charge + Global.get_map().apoc_charge_rate * Map.apoc_combo_multiplier) / Map.apoc_energy_used_per_attack))
                     {
                         Global.soundBank.PlayCue("SfxSpecialReady");
                     }

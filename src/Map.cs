@@ -1229,7 +1229,9 @@ namespace Nucleon
                     i--;
                 }
             }
-            if (!m_stop_update)
+            // The particle update runs here only when no one has taken this frame's game time;
+            // execute_ancillary_thread_task clears it once it has done the same work.
+            if (!m_stop_update && update_ancillary_thread_game_time != null)
             {
                 for (int i = 0; i < m_particle_effects.Count; i++)
                 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -340,7 +341,7 @@ namespace Nucleon.Tests
         }
 
         [Fact]
-        public void An_alpha_kill_bursts_in_its_colour_with_a_brighter_inner_ring()
+        public void An_alpha_kill_bursts_in_its_colour_with_a_brighter_inner_ring_that_slows_at_its_set_rate()
         {
             GameRun.play(burst);
         }
@@ -354,8 +355,22 @@ namespace Nucleon.Tests
 
             // Alpha bursts are (255, 255, 125), and their inner ring 50 brighter, at most 255.
             bool inner_ring = false, outer_ring = false;
+            CharacterCollection effects = (CharacterCollection)typeof(Map).GetField("m_particle_effects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Global.get_map());
+            Character effect = null;
+            double first_seen = 0, slowing = 0;
+            float first_speed = 0;
             for (int frame = 0; frame < 30; frame++)
             {
+                if (effect == null && effects.Count > 0)
+                {
+                    effect = effects[0];
+                    first_seen = run.seconds;
+                    first_speed = effect.get_base_speed_modifier_x();
+                }
+                else if (effect != null && slowing == 0 && run.seconds >= first_seen + 0.3)
+                {
+                    slowing = (first_speed - effect.get_base_speed_modifier_x()) / (run.seconds - first_seen);
+                }
                 Color[] screen = new Color[1280 * 720];
                 run.GraphicsDevice.GetBackBufferData(screen);
                 inner_ring |= screen.Any(color => GameRun.near(color, new Color(255, 255, 175)) && color.B > 170);
@@ -364,6 +379,9 @@ namespace Nucleon.Tests
             }
             Assert.True(outer_ring);
             Assert.True(inner_ring);
+
+            // Task.gradual_decelerate takes about 1.06 of the burst's speed a second, once a frame.
+            Assert.InRange(slowing, 0.9, 1.2);
         }
     }
 }

@@ -1329,6 +1329,7 @@ namespace Nucleon
             {
                 // Do this if directory has not yet been found:
                 container.Dispose();
+                complete_storage_action();
                 return;
             }
             catch (FileNotFoundException ex)
@@ -1351,6 +1352,7 @@ namespace Nucleon
                     file.Close();
                 }
                 container.Dispose();
+                complete_storage_action();
                 return;
             }
 
@@ -1381,11 +1383,13 @@ namespace Nucleon
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. Any failure is logged, and the status text then stays at
-        /// the saving message.
+        /// Runs on a thread-pool thread. Any failure is logged, what was opened is closed, and the
+        /// saving message is cleared.
         /// </summary>
         private void DoSaveGame(object stateInfo)
         {
+            StorageContainer container = null;
+            Stream file = null;
             try
             {
                 storage_string = S_STRING;
@@ -1393,9 +1397,9 @@ namespace Nucleon
                 // save data
                 data.Score = Global.HighScore;
 
-                StorageContainer container = OpenContainer(storage_device, "Nucleon");
+                container = OpenContainer(storage_device, "Nucleon");
                 string file_name = "highscores.sav";
-                Stream file = container.OpenFile(file_name, FileMode.Create);
+                file = container.OpenFile(file_name, FileMode.Create);
 
                 XmlSerializer serial = new XmlSerializer(typeof(SaveGameData));
                 serial.Serialize(file, data);
@@ -1408,7 +1412,16 @@ namespace Nucleon
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Error while saving data.");
+                if (file != null)
+                {
+                    file.Close();
+                }
+                if (container != null)
+                {
+                    container.Dispose();
+                }
+                Console.WriteLine("Error while saving data: " + ex.Message);
+                complete_storage_action();
             }
         }
 

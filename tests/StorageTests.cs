@@ -60,5 +60,26 @@ namespace Nucleon.Tests
             Assert.False(run.has_text(STATUS_TEXT, MENU_FONT));
             foreach (int frames in run.start_session()) yield return frames;
         }
+
+        [Fact]
+        public void A_save_file_that_cannot_be_opened_leaves_no_loading_or_saving_message()
+        {
+            string data_home = GameRun.new_data_home();
+            Directory.CreateDirectory(Path.Combine(data_home, "Nucleon", "highscores.sav"));
+            GameRun.play(unopenable, data_home);
+        }
+
+        private static IEnumerable<int> unopenable(GameRun run)
+        {
+            foreach (int frames in malformed(run)) yield return frames;
+            run.press(Keys.Escape);
+            yield return 3;
+            run.press(Keys.Down);
+            yield return 3;
+            run.press(Keys.Enter);
+            yield return 3;
+            foreach (int frames in run.wait(1.0)) yield return frames;
+            Assert.False(run.has_text(STATUS_TEXT, MENU_FONT));
+        }
     }
 }

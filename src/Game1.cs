@@ -214,13 +214,14 @@ namespace Nucleon
 
             try
             {
-                // Errors during base initialisation are printed and then ignored, and start-up
-                // carries on.
+                // Errors during base initialisation are printed and passed on, so start-up stops
+                // and Program shows them.
                 base.Initialize();
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.StackTrace);
+                throw;
             }
 
         }

@@ -23,6 +23,31 @@ namespace Nucleon.Tests
             Program.Run<CrashingGame>();
         }
 
+        private sealed class GameWithoutContent : Game1
+        {
+            protected override void LoadContent()
+            {
+                throw new InvalidOperationException("The content is missing.");
+            }
+        }
+
+        /// <summary>
+        /// Runs as Program.Run does before it shows the crash screen, and fails unless the game
+        /// stops with the failure it started with.
+        /// </summary>
+        private static void start_without_content()
+        {
+            try
+            {
+                using (Game game = new GameWithoutContent()) { game.Run(); }
+            }
+            catch (InvalidOperationException e) when (e.Message == "The content is missing.")
+            {
+                return;
+            }
+            throw new Exception("The game went on past a failed start.");
+        }
+
         private static string x11(string command, string arguments)
         {
             ProcessStartInfo start = new ProcessStartInfo(command, arguments) { RedirectStandardOutput = true };
@@ -58,6 +83,17 @@ namespace Nucleon.Tests
                 x11("xdotool", "windowfocus --sync " + window + " keydown Escape sleep 0.3 keyup Escape");
                 Assert.True(process.WaitForExit(20000));
                 Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void A_failure_while_starting_up_stops_the_game_with_that_failure()
+        {
+            using (Process process = GameRun.launch(typeof(CrashScreenTests).GetMethod(nameof(start_without_content), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)))
+            {
+                string errors = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, errors);
             }
         }
     }

@@ -105,6 +105,7 @@ namespace Nucleon
 		public Sprite(ContentManager content_manager, string texture_path_name, uint frame_width, uint frame_height, float scale, Vector3 position, Vector3 position_offset) : this(content_manager, texture_path_name, scale, position, position_offset)
 		{
 			m_frame_dimensions = new Dimension2D(frame_width, frame_height);
+			m_draw_region = new Rectangle(0, 0, (int)frame_width, (int)frame_height);
 		}
 
 		
@@ -574,7 +575,7 @@ namespace Nucleon
 			// the right part of the sprite is out of bounds
 			if (bottom_right_x > scene_width)
 			{
-				visible_region.Width = visible_region.Width - ((int)MathExt.round((bottom_right_x - scene_width) / m_scale) - 1);
+				visible_region.Width = visible_region.Width - ((int)MathExt.round((bottom_right_x - scene_width) / m_scale) + 1);
 			}
 
 			// the top part of the sprite is out of bounds
@@ -588,7 +589,7 @@ namespace Nucleon
 			// the bottom part of the sprite is out of bounds
 			if (bottom_right_y > scene_height)
 			{
-				visible_region.Height = visible_region.Height - ((int)MathExt.round((bottom_right_y - scene_height) / m_scale) - 1);
+				visible_region.Height = visible_region.Height - ((int)MathExt.round((bottom_right_y - scene_height) / m_scale) + 1);
 			}
 
 			// the sprite is larger than the screen width
@@ -727,8 +728,9 @@ namespace Nucleon
 		public void move(Vector3 move_direction, Vector3 directional_speed)
 		{
 			Vector2 horizontal_movement = new Vector2(move_direction.X, move_direction.Y);
-			// Only the planar part is normalized; Z is scaled by speed directly.
-			horizontal_movement.Normalize();
+			// Only a non-zero planar part is normalized; Z is scaled by speed directly.
+			if (horizontal_movement != Vector2.Zero)
+				horizontal_movement.Normalize();
 
 			Vector3 move_vector = new Vector3(horizontal_movement.X, horizontal_movement.Y, move_direction.Z);
 

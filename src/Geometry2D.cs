@@ -69,10 +69,9 @@ namespace Nucleon
                 {
                     Vector2 mirrored_position = new Vector2(position.X, y_mirrored_position + origin.Y);
                     // Fills the column between an upper boundary point and its lower mirror, one
-                    // pixel per step. Radius 3 at the rightmost column of a circle centred at y 10
-                    // gives y 11, 12 and 13. A column whose upper point is not exactly on a whole
-                    // step ahead of its mirror can overshoot by one.
-                    while (position.Y < mirrored_position.Y)
+                    // pixel per step, stopping short of the mirror, which is added once after.
+                    // An upper point at y 7 with its mirror at y 13 gives y 8 to 12, then 13.
+                    while (position.Y + 1.0f < mirrored_position.Y)
                     {
                         position.Y += 1.0f;
                         positions.Add(position);

@@ -61,6 +61,7 @@ namespace Nucleon
             difficulty.m_gamma_speed = 140.0f;
             difficulty.gamma_randomness_const = 0.1f;
             difficulty.gamma_duration = 30;
+            difficulty.gamma_spawn_angle = -1.0f;
             //
             // Spiral formation of Betas
             difficulty = map.construct_and_add_difficulty_component(1.0f);

@@ -52,7 +52,7 @@ namespace Nucleon
 				return;
 			}
 
-			Vector2 current_position = get_next_line_position(start, end, start);
+			Vector2 current_position = start;
 			// The step limit is twice the rounded-up length, so float positions that never exactly
 			// equal end cannot loop forever.
 			int loop_prevention = (int)Math.Ceiling((end - start).Length()) * 2;  // prevent infinity loop when the two points are further than 1 pixel apart

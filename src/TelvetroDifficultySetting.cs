@@ -263,7 +263,7 @@ namespace Nucleon
 
             d1 = map.construct_and_add_difficulty_component(10);
             d1.m_alpha_spawn_rate = 0.9f;
-            d1.m_beta_spawn_rate = 1.12f;
+            d1.m_beta_spawn_rate = 1.2f;
             d1.m_gamma_spawn_rate = 0.9f;
 
             d1 = map.construct_and_add_difficulty_component(10);
@@ -578,7 +578,7 @@ namespace Nucleon
 
             d1 = map.construct_and_add_difficulty_component(10);
             d1.m_alpha_spawn_rate = 1.16f;
-            d1.m_beta_spawn_rate = 1.16f;
+            d1.m_beta_spawn_rate = 1.46f;
             d1.m_gamma_spawn_rate = 1.03f;
 
             d1 = map.construct_and_add_difficulty_component(10);

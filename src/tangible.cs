@@ -126,7 +126,9 @@ namespace Nucleon
       Vector3 mouse_position = new Vector3(Global.get_mouse_x(), Global.get_mouse_y(), get_position_z());
       Vector3 direction = mouse_position - get_position();
 
-      set_face_direction(direction);
+      // With the pointer on the object itself there is no direction, so the facing stays.
+      if (direction != Vector3.Zero)
+        set_face_direction(direction);
     }
 
     public Vector2 get_planar_vector(Direction direction)

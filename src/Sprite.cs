@@ -729,8 +729,7 @@ namespace Nucleon
 		{
 			Vector2 horizontal_movement = new Vector2(move_direction.X, move_direction.Y);
 			// Only a non-zero planar part is normalized; Z is scaled by speed directly.
-			if (horizontal_movement != Vector2.Zero)
-				horizontal_movement.Normalize();
+			horizontal_movement = MathExt.get_normal(ref horizontal_movement);
 
 			Vector3 move_vector = new Vector3(horizontal_movement.X, horizontal_movement.Y, move_direction.Z);
 

@@ -537,12 +537,12 @@ namespace Nucleon
             // Starting at infinity means the first radiation checked always becomes the current
             // best. With no radiations at all, displacement stays infinite and the edge branch
             // below is always taken.
-            float prev_displacement = float.PositiveInfinity;
+            float nearest_distance = float.PositiveInfinity;
 
-            Vector2 radiation_source = Global.get_map().get_center() - Global.player_1.get_character().get_planar_position();
+            Vector2 player_to_center = Global.get_map().get_center() - Global.player_1.get_character().get_planar_position();
 
             Vector2 displacement_prime = new Vector2();
-            Vector2 displacement = new Vector2(prev_displacement, prev_displacement);
+            Vector2 displacement = new Vector2(nearest_distance, nearest_distance);
             Vector2 radiation_position = new Vector2();
             Character victim = null;
 
@@ -553,10 +553,10 @@ namespace Nucleon
                     displacement_prime = radiation.get_planar_position() - Global.player_1.get_character().get_planar_position();
                     // On equal distances, the later radiation wins, because the equality test
                     // below passes again.
-                    prev_displacement = Math.Min(prev_displacement, displacement_prime.Length());
+                    nearest_distance = Math.Min(nearest_distance, displacement_prime.Length());
 
 
-                    if (prev_displacement == displacement_prime.Length())
+                    if (nearest_distance == displacement_prime.Length())
                     {
                         displacement = displacement_prime;
                         radiation_position = radiation.get_planar_position();
@@ -568,13 +568,13 @@ namespace Nucleon
 
             // The distance left to the edge along the player's radius is compared with the
             // distance to the nearest target.
-            if (Global.get_map().MAP_RADIUS - radiation_source.Length() < displacement.Length())
+            if (Global.get_map().MAP_RADIUS - player_to_center.Length() < displacement.Length())
             {
                 // A zero vector cannot be normalized, so a tiny offset gives the player a
                 // direction when standing on the exact center.
-                if (radiation_source == Vector2.Zero) { radiation_source = new Vector2(-0.00001f, 0.0f); }
-                displacement = -radiation_source;
-                radiation_position = Global.get_map().get_center() - Global.get_map().MAP_RADIUS * Vector2.Normalize(radiation_source);
+                if (player_to_center == Vector2.Zero) { player_to_center = new Vector2(-0.00001f, 0.0f); }
+                displacement = -player_to_center;
+                radiation_position = Global.get_map().get_center() - Global.get_map().MAP_RADIUS * Vector2.Normalize(player_to_center);
                 victim = null;
 
                 // Dashing to the edge with no victim ends the kill chain, so the combo multiplier

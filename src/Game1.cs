@@ -28,8 +28,8 @@ namespace Nucleon
         private const int maxMenuItemNumber = 4;
         private const float menuCompressionRatio = 0.3f;
         private const int max_pause_menu_item = 2;
-        private const string S_STRING = "Saving...Do Not Disconnect!";
-        private const string L_STRING = "Loading...";
+        private const string SAVING_STRING = "Saving...Do Not Disconnect!";
+        private const string LOADING_STRING = "Loading...";
         private const string MENU_BACKGROUND_TEXTURE = "Textures\\Menu\\Background";
         private const string CREDITS_BACKGROUND_TEXTURE = "background-notext";
 
@@ -662,7 +662,7 @@ namespace Nucleon
                        !isInstructionMenuShown && 
                        !isCreditsVideoShown)
                     {
-                        SetPrescense(GamerPresenceMode.AtMenu);
+                        SetPresence(GamerPresenceMode.AtMenu);
 
                         if (is_key_press_down_new(Keys.Down) || 
                             is_key_press_down_new(Keys.S) ||
@@ -761,7 +761,7 @@ namespace Nucleon
                     } // activation control in the menu
                     else if (Global.get_map().m_game_session_started)
                     {
-                        SetPrescense(GamerPresenceMode.Score);
+                        SetPresence(GamerPresenceMode.Score);
                         // The trial screen comes first and stops normal play. Once the marketplace
                         // has been shown, a game still in trial mode ends, and a purchased game is
                         // left paused.
@@ -1316,7 +1316,7 @@ namespace Nucleon
         /// </summary>
         private void DoOpenFile(object stateInfo)
         {
-            storage_string = L_STRING;
+            storage_string = LOADING_STRING;
                     
             StorageContainer container = OpenContainer(storage_device, "Nucleon");
             string file_name = "highscores.sav";
@@ -1393,7 +1393,7 @@ namespace Nucleon
             Stream file = null;
             try
             {
-                storage_string = S_STRING;
+                storage_string = SAVING_STRING;
                 SaveGameData data = new SaveGameData();
                 // save data
                 data.Score = Global.HighScore;
@@ -1483,7 +1483,7 @@ namespace Nucleon
             }
         }
 
-        public void SetPrescense(GamerPresenceMode mode)
+        public void SetPresence(GamerPresenceMode mode)
         {
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {

@@ -113,7 +113,7 @@ namespace Nucleon
             return 720;
         }
 
-        public static Rectangle get_tile_safe_rectangle()
+        public static Rectangle get_title_safe_rectangle()
         {
             return m_graphics_dm.GraphicsDevice.Viewport.TitleSafeArea;
         }

@@ -6,7 +6,7 @@ namespace Nucleon
     public class LorvoliaDifficultySetting
     {
         private const float DEFAULT_WAVE_BUFFER = 2.0f;
-        private const float PATTERENED_WAVE_BUFFER = 0.75f;
+        private const float PATTERNED_WAVE_BUFFER = 0.75f;
 
         public static void set_difficulty_setting(Map map)
         {

@@ -10,11 +10,11 @@ namespace Nucleon
     class TelvetroDifficultySetting
     {
         /// <summary>
-        /// Neither buffer constant is read except PATTERENED_WAVE_BUFFER in the Star Wheel wave;
+        /// Neither buffer constant is read except PATTERNED_WAVE_BUFFER in the Star Wheel wave;
         /// the waves use literal times instead.
         /// </summary>
         const float DEFAULT_WAVE_BUFFER = 2.0f;
-        const float PATTERENED_WAVE_BUFFER = 0.75f;
+        const float PATTERNED_WAVE_BUFFER = 0.75f;
 
         /// <summary>
         /// Must be called once on a fresh map. Calling it again would append a second full schedule
@@ -288,7 +288,7 @@ namespace Nucleon
             d1.alpha_spawn_angle = (float)Math.PI;
             d1.alpha_spawn_angle = (float)Math.PI * 3.0f / 2.0f;
 
-            d1 = map.construct_and_add_difficulty_component(PATTERENED_WAVE_BUFFER);
+            d1 = map.construct_and_add_difficulty_component(PATTERNED_WAVE_BUFFER);
             d1.alpha_spawn_angle = (float)Math.PI / 4.0f;
             d1.alpha_spawn_angle = (float)Math.PI * 3.0f / 4.0f;
             d1.alpha_spawn_angle = (float)Math.PI * 5.0f / 4.0f;
@@ -296,17 +296,17 @@ namespace Nucleon
             d1.m_alpha_swarm = 1;
 
             // Together with the step above, this gives 10 alternating single-alpha steps, each
-            // PATTERENED_WAVE_BUFFER (0.75) apart.
+            // PATTERNED_WAVE_BUFFER (0.75) apart.
             for (int i = 0; i < 4; i++)
             {
-                d1 = map.construct_and_add_difficulty_component(PATTERENED_WAVE_BUFFER);
+                d1 = map.construct_and_add_difficulty_component(PATTERNED_WAVE_BUFFER);
                 d1.alpha_spawn_angle = 0;
                 d1.alpha_spawn_angle = (float)Math.PI / 2.0f;
                 d1.alpha_spawn_angle = (float)Math.PI;
                 d1.alpha_spawn_angle = (float)Math.PI * 3.0f / 2.0f;
                 d1.m_alpha_swarm = 1;
 
-                d1 = map.construct_and_add_difficulty_component(PATTERENED_WAVE_BUFFER);
+                d1 = map.construct_and_add_difficulty_component(PATTERNED_WAVE_BUFFER);
                 d1.alpha_spawn_angle = (float)Math.PI / 4.0f;
                 d1.alpha_spawn_angle = (float)Math.PI * 3.0f / 4.0f;
                 d1.alpha_spawn_angle = (float)Math.PI * 5.0f / 4.0f;
@@ -316,7 +316,7 @@ namespace Nucleon
 
             // Stops alpha spawning and ends the fixed angle so the following rampup can spawn from
             // free angles.
-            d1 = map.construct_and_add_difficulty_component(PATTERENED_WAVE_BUFFER);
+            d1 = map.construct_and_add_difficulty_component(PATTERNED_WAVE_BUFFER);
             d1.m_alpha_spawn_rate = 0;
             d1.alpha_spawn_angle = -1;
 

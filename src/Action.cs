@@ -1265,7 +1265,7 @@ namespace Nucleon
             {
                 // The absolute value is taken, so a negative speed ratio or magnitude acts as
                 // positive.
-                m_speed_ratio_modifier = (float)Math.Abs(speed_ratio_modifier);
+                m_speed_ratio_modifier = Math.Abs(speed_ratio_modifier);
             }
 
             public Info(Function action, float speed_ratio_modifier, Character.State action_state) : this(action, speed_ratio_modifier)
@@ -1282,7 +1282,7 @@ namespace Nucleon
 
             public Info(Function action, float speed_ratio_modifier, float magnitude, Character.State action_state) : this(action, speed_ratio_modifier, action_state)
             {
-                m_magnitude.Value = (float)Math.Abs(magnitude);
+                m_magnitude.Value = Math.Abs(magnitude);
             }
 
             public Info(Function action, float speed_ratio_modifier, float magnitude, Character.State action_state, CollisionVolume collision_volume) : this(action, speed_ratio_modifier, magnitude, action_state)
@@ -1305,8 +1305,8 @@ namespace Nucleon
             {
                 m_action = action;
                 m_current_action = action;
-                m_speed_ratio_modifier = (float)Math.Abs(speed_ratio_modifier);
-                m_magnitude.Value = (float)Math.Abs(magnitude);
+                m_speed_ratio_modifier = Math.Abs(speed_ratio_modifier);
+                m_magnitude.Value = Math.Abs(magnitude);
                 m_duration.Value = duration;
                 m_current_duration.Value = duration;
             }

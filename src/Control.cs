@@ -129,12 +129,7 @@ namespace Nucleon
 
         public bool IsGamePadConnected()
         {
-            if (GamePad.GetState(Global.Controller).IsConnected)
-            {
-                return true;
-            }
-            else
-                return false;
+            return GamePad.GetState(Global.Controller).IsConnected;
         }
 
         // any Character (Player derived) classes the Global class holds dependes

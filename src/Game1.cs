@@ -853,7 +853,6 @@ namespace Nucleon
                                 // Any activation closes the pause menu. Item 1 (resume) needs
                                 // nothing further.
                                 is_paused = false;
-                                GamePadState gm = GamePad.GetState(Global.Controller);
 
                                 switch (pause_menu_item_chosen)
                                 {
@@ -1159,7 +1158,7 @@ namespace Nucleon
 
             // The map's fitting scale only ever shrinks the scene, so a larger window still draws
             // at 1. The map offset is applied only when the scale drops below 1.
-            float scale = (float)Math.Min(Global.get_map().get_scale().X, 1.0f);
+            float scale = Math.Min(Global.get_map().get_scale().X, 1.0f);
             Vector2 sprite_matrix = new Vector2(scale, scale);
             Vector2 position_offset = scale < 1.0f ? Global.get_map().get_position_offset() : Vector2.Zero;
 

@@ -14,13 +14,13 @@ namespace Nucleon
         {
             // The radius is rounded to whole pixels so the stepping walk in the helpers can land
             // exactly on its integer destination.
-            Vector2Collection positions = get_circle_boundary_positions(origin, (int)Math.Round((double)radius));
+            Vector2Collection positions = get_circle_boundary_positions(origin, (int)Math.Round(radius));
             draw_positions(camera, sprite_batch, positions, color, scale);
         }
 
         public static void draw_filled_circle(Camera.Info camera, SpriteBatch sprite_batch, Color color, Vector2 origin, float radius, Vector2 scale)
         {
-            Vector2Collection positions = get_filled_circle_positions(origin, (int)Math.Round((double)radius));
+            Vector2Collection positions = get_filled_circle_positions(origin, (int)Math.Round(radius));
             draw_positions(camera, sprite_batch, positions, color, scale);
         }
 
@@ -127,7 +127,7 @@ namespace Nucleon
         private static Vector2 get_next_circle_position(Vector2 start_position, Vector2 origin, float radius)
         {
             Vector2 best_position = start_position + new Vector2(-1.0f, 0.0f);
-            float min_radius_diff = (float)Math.Abs(radius - (origin - best_position).Length());
+            float min_radius_diff = Math.Abs(radius - (origin - best_position).Length());
 
             set_nearest_circle_position(ref origin, ref radius, start_position + new Vector2(0.0f, -1.0f), ref best_position, ref min_radius_diff);
             set_nearest_circle_position(ref origin, ref radius, start_position + new Vector2(-1.0f, -1.0f), ref best_position, ref min_radius_diff);
@@ -137,7 +137,7 @@ namespace Nucleon
 
         private static void set_nearest_circle_position(ref Vector2 origin, ref float radius, Vector2 test_position, ref Vector2 nearest_position, ref float min_radius_diff)
         {
-            float radius_diff = (float)Math.Abs(radius - (origin - test_position).Length());
+            float radius_diff = Math.Abs(radius - (origin - test_position).Length());
             if (radius_diff < min_radius_diff)
             {
                 nearest_position = test_position;

@@ -185,7 +185,7 @@ namespace Nucleon
         public static void score(float points_worth)
         {
             // We use these two variables to determine whether we should make a new neutron and spawn it.
-            int score_multiplied_factor_beginning = (int)Math.Floor((float)m_score / m_map.m_neutron_spawn_points_goal);
+            int score_multiplied_factor_beginning = (int)Math.Floor(m_score / m_map.m_neutron_spawn_points_goal);
 
             // The multiplier in effect is the one from before this hit; it grows only after the
             // points are added, so the first hit of a combo scores points_worth times 1.
@@ -196,7 +196,7 @@ namespace Nucleon
             m_score += total_score;
             m_score_multiplier += Map.m_score_multiplier_increase_rate;
 
-            int score_multiplied_factor_end = (int)Math.Floor((float)m_score / m_map.m_neutron_spawn_points_goal);
+            int score_multiplied_factor_end = (int)Math.Floor(m_score / m_map.m_neutron_spawn_points_goal);
             // One neutron spawns per goal boundary crossed. With a goal of 1000, going from 950 to
             // 2100 crosses two boundaries (0 to 2) and spawns two neutrons; a hit that stays
             // inside one band spawns none.
@@ -255,24 +255,18 @@ namespace Nucleon
         {
             // Each category is looked up by name in the XACT project, so a name missing from the
             // project makes the lookup fail.
-            AudioCategory global = engine.GetCategory("Global");
-            global.SetVolume(volume);
-            AudioCategory Default = engine.GetCategory("Default");
-            Default.SetVolume(volume);
-            AudioCategory nonstreamed_music = engine.GetCategory("nonstreamed music");
-            nonstreamed_music.SetVolume(volume);
-            AudioCategory Music = engine.GetCategory("Music");
-            Music.SetVolume(volume);
-            AudioCategory Apoc = engine.GetCategory("Apoc");
-            Apoc.SetVolume(volume);
+            engine.GetCategory("Global").SetVolume(volume);
+            engine.GetCategory("Default").SetVolume(volume);
+            engine.GetCategory("nonstreamed music").SetVolume(volume);
+            engine.GetCategory("Music").SetVolume(volume);
+            engine.GetCategory("Apoc").SetVolume(volume);
          }
 
         public static void set_opening_volume(float volume)
         {
             // Only the opening music category is changed here; every other category keeps its
             // current level.
-            AudioCategory nonstreamed_music = engine.GetCategory("nonstreamed music");
-            nonstreamed_music.SetVolume(volume);
+            engine.GetCategory("nonstreamed music").SetVolume(volume);
 
         }
 
@@ -281,10 +275,8 @@ namespace Nucleon
         public static bool mouse_is_within_window()
         {
             // get the current mouse position
-            Vector2 mCoords;
-            MouseState mState = Mouse.GetState();
-            mCoords = new Vector2(mState.X, Mouse.GetState().Y);
-            return is_within_window(mCoords);
+            MouseState mouse_state = Mouse.GetState();
+            return is_within_window(new Vector2(mouse_state.X, mouse_state.Y));
         }
 
         // method to check if point is within window

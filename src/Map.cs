@@ -1140,7 +1140,7 @@ namespace Nucleon
                     // The second battery shows only the charge past the first 412 units of width.
                     // Example: a charge of 0.75 gives 2 * 309 - 412 = 206, so the width is 341.
                     // Below half charge it stays at 135.
-                    bar.set_capacitor_bar_width(135 + (int)System.Math.Max(2 * (int)(413f * Global.player_1.get_character().apoc_charge) - barWidth,0));
+                    bar.set_capacitor_bar_width(135 + System.Math.Max(2 * (int)(413f * Global.player_1.get_character().apoc_charge) - barWidth,0));
                     if (Global.player_1.get_character().apoc_charge >= 2* apoc_energy_used_per_attack)
                     {
                         // This bar reads the blink counter that bar 1 advances but never advances
@@ -1498,9 +1498,8 @@ namespace Nucleon
             float real_life_duration_jitter = life_duration_jitter / PARTICLE_EFFECT_LIFE_DURATION_JITTER_PRECISION;
 
             LinkedList<float> thetas = MathExt.get_random_evenly_spaced_angles( num_outer_ring_particle_effects );
-            foreach (float theta1 in thetas)
+            foreach (float theta in thetas)
             {
-                float theta = (float)theta1;
                 float modified_theta = theta + get_jitter_angle();
 
                 Vector2 move_direction = MathExt.get_vector( modified_theta );
@@ -1510,11 +1509,8 @@ namespace Nucleon
 
             thetas = MathExt.get_random_evenly_spaced_angles( num_inner_ring_particle_effects );
             float modified_speed = PARTICLE_EFFECT_SPEED * PARTICLE_EFFECT_INNER_RING_SPEED_RATIO;
-            float modified_scale_ratio = PARTICLE_EFFECT_INNER_RING_SCALE_RATIO;
-            float modified_fade_duration_ratio = PARTICLE_EFFECT_INNER_RING_FADE_DURATION_RATIO;
-            foreach ( float theta1 in thetas )
+            foreach ( float theta in thetas )
             {
-                float theta = (float)theta1;
                 float modified_theta = theta + get_jitter_angle();
 
                 Vector2 move_direction = MathExt.get_vector( modified_theta );
@@ -1523,7 +1519,7 @@ namespace Nucleon
                     Color new_color = new Color( Math.Min( color.R + 50, 255 ), Math.Min( color.G + 50, 255 ), Math.Min( color.B + 50, 255 ), MENU_BACKGROUND_FADE_RATE );
                     string texture_name = "star_dust_0" + (Global.random.Next( 3 ) + 1).ToString();
 
-                    spawn_particle_effect( texture_name, 1, ParticleEffect.Type.INNER_RING, position, new Vector3( move_direction, 0 ), new_color, get_jitter_speed_scale() * modified_speed, modified_scale_ratio, (PARTICLE_EFFECT_LIFE_DURATION + real_life_duration_jitter) * PARTICLE_EFFECT_INNER_RING_LIFE_DURATION_RATIO, modified_fade_duration_ratio );
+                    spawn_particle_effect( texture_name, 1, ParticleEffect.Type.INNER_RING, position, new Vector3( move_direction, 0 ), new_color, get_jitter_speed_scale() * modified_speed, PARTICLE_EFFECT_INNER_RING_SCALE_RATIO, (PARTICLE_EFFECT_LIFE_DURATION + real_life_duration_jitter) * PARTICLE_EFFECT_INNER_RING_LIFE_DURATION_RATIO, PARTICLE_EFFECT_INNER_RING_FADE_DURATION_RATIO );
                 }
             }
 
@@ -1626,7 +1622,7 @@ namespace Nucleon
 
                 // Fixed angles from a difficulty step spawn one enemy at every listed angle each
                 // interval. An empty list means one enemy at a random point on the ring.
-                if ( m_alpha_spawn_angles.Count > 0f)
+                if ( m_alpha_spawn_angles.Count > 0)
                 {
                     foreach(float angle in m_alpha_spawn_angles)
                     {
@@ -1640,7 +1636,7 @@ namespace Nucleon
             if (m_beta_spawn_timer <= 0f)
             {
                 m_beta_spawn_rate = m_beta_spawn_rate;
-                if ( m_beta_spawn_angles.Count > 0f)
+                if ( m_beta_spawn_angles.Count > 0)
                 {
                     foreach(float angle in m_beta_spawn_angles)
                     {
@@ -1654,7 +1650,7 @@ namespace Nucleon
             if (m_gamma_spawn_timer <= 0f)
             {
                 m_gamma_spawn_rate = m_gamma_spawn_rate;
-                if ( m_gamma_spawn_angles.Count >= 1f)
+                if ( m_gamma_spawn_angles.Count >= 1)
                 {
                     foreach(float angle in m_gamma_spawn_angles)
                     {
@@ -1716,7 +1712,7 @@ namespace Nucleon
         /// </summary>
         void spawn_alpha_swarm(int number)
         {
-            if ( m_alpha_spawn_angles.Count > 0f)
+            if ( m_alpha_spawn_angles.Count > 0)
             {
                 while(number > 0)
                 {
@@ -1738,7 +1734,7 @@ namespace Nucleon
 
         void spawn_beta_swarm(int number)
         {
-            if ( m_beta_spawn_angles.Count > 0f)
+            if ( m_beta_spawn_angles.Count > 0)
             {
                 while(number > 0)
                 {
@@ -1760,7 +1756,7 @@ namespace Nucleon
 
         void spawn_gamma_swarm(int number)
         {
-            if ( m_gamma_spawn_angles.Count > 0f)
+            if ( m_gamma_spawn_angles.Count > 0)
             {
                 while(number > 0)
                 {
@@ -1928,7 +1924,7 @@ namespace Nucleon
 
             float angle_length = 0;
             // With no neutrons the loop never runs, and this random angle in [0, 6.28) is used.
-            float angle = (float)Global.random.Next( 6280 ) / 1000f;
+            float angle = Global.random.Next( 6280 ) / 1000f;
             for(int i = 0; i < m_neutrons.Count; i++)
             {
                 if(i != m_neutrons.Count - 1)

@@ -207,7 +207,7 @@ namespace Nucleon
           Vector3 position = effect.get_position() - pivot_offset;
           Color color = effect.get_color();
           color.A = (byte)Transparency;
-          color = Color.FromNonPremultiplied((int)(color.R), (int)(color.G), (int)(color.B), (int)(color.A));
+          color = Color.FromNonPremultiplied(color.R, color.G, color.B, color.A);
           Draw(camera, sprite_batch, effect.get_texture(), color, position, position_offset, scale, effect.get_scale());
         }
       }

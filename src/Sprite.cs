@@ -13,7 +13,7 @@ namespace Nucleon
 		private const uint DEFAULT_END_FRAME = 0;
 		private const bool NO_LOOP = false;
 
-		private static byte default_transparency = (byte)255;
+		private static byte default_transparency = 255;
 
 		private float m_scale = 1.0f;                    // scale is the same for height and width to avoid image distortion
 		public Vector2 m_scale2 = Vector2.Zero;            // height and width scale for certain sprites
@@ -178,7 +178,7 @@ namespace Nucleon
 			int x = (int)(m_frame_dimensions.Width * frame_number);
 			int row_number = x / m_texture.Width;
 
-			x = x - ((int)m_texture.Width * row_number);
+			x = x - (m_texture.Width * row_number);
 
 			// if current row is within texture's bounds
 			int y = (row_number * (int)m_frame_dimensions.Height);

@@ -616,7 +616,7 @@ namespace Nucleon
                     character.apoc_charge = Math.Min(character.apoc_charge + Global.get_map().apoc_charge_rate * Map.apoc_combo_multiplier, 1);
                     // Each chained kill raises the multiplier by 0.2 (1.0, 1.2, 1.4 and so on)
                     // until an edge dash or an apocalypse resets it.
-                    Map.apoc_combo_multiplier += 0.2f;
+                    Map.apoc_combo_multiplier += Map.apoc_combo_multiplier_rate;
                 }
             }
             else { Global.player_1.get_character().move(displacement * elapsed_time * action.Magnitude); }
@@ -643,7 +643,7 @@ namespace Nucleon
                 if (lightning_length.Length() < LIGHTNING_TAIL_LENGTH_DRAWING_THRESHOLD) { break; }
 
                 Character lightning_tail = Character.construct("LightningTail");
-                lightning_tail.set_scale(0.608f);
+                lightning_tail.set_scale(Map.LIGHTNING_TAIL_SCALE);
                 lightning_tail.set_frame_dimensions(480, 170);
                 Global.LoadContent(lightning_tail);
                 lightning_tail.set_position_offset(0, lightning_tail.get_height() / 2);
@@ -678,7 +678,7 @@ namespace Nucleon
                 if (lightning_length.Length() > width) { prev_logged_chain_lightning_position = prev_logged_chain_lightning_position - lightning_tail.get_width() / 10 * direction; }
 
                 Info die_after_duration = new Info(die_after_magnitude_seconds, 0.0f, Character.State.Idle, Character.State.Idle);
-                die_after_duration.Magnitude = 0.5f;
+                die_after_duration.Magnitude = Map.LIGHTNING_TAIL_DURATION;
                 lightning_tail.execute_action(die_after_duration);
             } while (lightning_length.Length() > width);
 
@@ -693,7 +693,7 @@ namespace Nucleon
         {
             Character lightning_ball = Character.construct();
             lightning_ball.set_texture_name("electricity sprite sheet");
-            lightning_ball.set_scale(0.3388f);
+            lightning_ball.set_scale(Map.LIGHTNING_BALL_SCALE);
             lightning_ball.set_frame_dimensions(480, 270); //480x270
             Global.load(lightning_ball);
             lightning_ball.set_position_offset(lightning_ball.get_width() / 2, lightning_ball.get_height() / 2);
@@ -703,7 +703,7 @@ namespace Nucleon
 
             // The ball carries a damaging circle, so the lightning can hurt enemies while it
             // lasts.
-            CollisionSolid radius = new Circle(325, Vector3.Zero, false);
+            CollisionSolid radius = new Circle(Map.LIGHTNING_BALL_COLLISION_RADIUS, Vector3.Zero, false);
             lightning_ball.add_damaging_solid(radius);
 
             Animation.Info animation = new Animation.Info(0, 2, true);
@@ -713,7 +713,7 @@ namespace Nucleon
             Global.get_map().add_lightning(lightning_ball);
 
             Info die_after_duration = new Info(die_after_magnitude_seconds, 0.0f, Character.State.Idle, Character.State.Idle);
-            die_after_duration.Magnitude = 0.5f;
+            die_after_duration.Magnitude = Map.LIGHTNING_BALL_DURATION;
             lightning_ball.execute_action(die_after_duration);
         }
 
@@ -1249,7 +1249,7 @@ namespace Nucleon
 
             public float m_particle_fade_duration = 0.0f;
 
-            public float apoc_growth_rate = 1300f;
+            public float apoc_growth_rate = Map.APOCALYPSE_GROWTH_RATE;
 
             public Info(Function action)
             {

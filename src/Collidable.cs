@@ -212,7 +212,7 @@ namespace Nucleon
 					main_character.set_action_state(Character.State.Stunned);
 					main_character.clear_tasks();
 
-					main_character.add_task(new Task.Info(Task.stun_gradual_push_back, -direction_vector, 12.71f));
+					main_character.add_task(new Task.Info(Task.stun_gradual_push_back, -direction_vector, Map.CHAIN_LIGHTNING_TO_RING_KNOCK_BACK_DISTANCE));
 					main_character.set_move_direction(Vector3.Zero);
 
 					Action.draw_lightning_tail_and_ball(main_character);

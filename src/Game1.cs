@@ -243,18 +243,18 @@ namespace Nucleon
             if (load_splash_screen)
             {
                 //set splash screen
-                team_icon = Character.construct("Team_Awesome_Fabulous_Glow_Icon");
+                team_icon = Character.construct(Map.TEAM_ICON_TEXTURE_NAME);
                 team_icon.LoadContent(Content);
                 team_icon.Transparency = 0;
                 // The offset is set to half the icon's size, so the planar position is the icon's
                 // centre.
                 team_icon.set_position_offset(team_icon.get_width() / 2.0f, team_icon.get_height() / 2.0f);
                 team_icon.set_planar_position(windowWidth / 2, 340);
-                team_icon.set_scale(1);
+                team_icon.set_scale(Map.TEAM_ICON_SCALE);
             }
             else
             {
-                team_icon = Character.construct("Team_Awesome_Fabulous_Glow_Icon");
+                team_icon = Character.construct(Map.TEAM_ICON_TEXTURE_NAME);
                 team_icon.dies(); // set initial character condition to dead
             }
 
@@ -321,11 +321,11 @@ namespace Nucleon
             fadeInInstruction.set_scale(menuCompressionRatio);
 
             creditsBtnNHL = new Sprite(Content, "Textures\\Menu\\CreditsBtnNHL");
-            creditsBtnNHL.set_position((windowWidth - menuCompressionRatio * creditsBtnNHL.get_width()) / 2, 483, 0);
+            creditsBtnNHL.set_position((windowWidth - menuCompressionRatio * creditsBtnNHL.get_width()) / 2, CREDITS_Y, 0);
             creditsBtnNHL.set_scale(menuCompressionRatio);
 
             creditsBtnHL = new Sprite(Content, "Textures\\Menu\\CreditsBtnHL");
-            creditsBtnHL.set_position((windowWidth - menuCompressionRatio * creditsBtnHL.get_width()) / 2, 483, 0);
+            creditsBtnHL.set_position((windowWidth - menuCompressionRatio * creditsBtnHL.get_width()) / 2, CREDITS_Y, 0);
             creditsBtnHL.set_scale(menuCompressionRatio);
 
             creditsBtn = creditsBtnNHL;
@@ -496,9 +496,9 @@ namespace Nucleon
 
                     // All three credit strips move up by 150 units per second of game time, so
                     // they keep their stacking.
-                    credits_sprite_part_one.set_position_y(credits_sprite_part_one.get_position_y() - 150*seconds);
-                    credits_sprite_part_two.set_position_y(credits_sprite_part_two.get_position_y() - 150 * seconds);
-                    credits_sprite_filler.set_position_y(credits_sprite_filler.get_position_y() - 150 * seconds);
+                    credits_sprite_part_one.set_position_y(credits_sprite_part_one.get_position_y() - Map.CREDITS_SCREEN_SCROLL_RATE * seconds);
+                    credits_sprite_part_two.set_position_y(credits_sprite_part_two.get_position_y() - Map.CREDITS_SCREEN_SCROLL_RATE * seconds);
+                    credits_sprite_filler.set_position_y(credits_sprite_filler.get_position_y() - Map.CREDITS_SCREEN_SCROLL_RATE * seconds);
 
                     // The credits end once the bottom of the second strip has moved above the top
                     // of the screen. The filler strip is not checked.
@@ -520,7 +520,7 @@ namespace Nucleon
                         Map.delay_before_splash_screen -= seconds;
 
                         // Get music on very soon before splash screen fades completely in
-                        if (Map.delay_before_splash_screen < 0.5f && !m_already_playing_introductory_music)
+                        if (Map.delay_before_splash_screen < Map.SPLASH_SCREEN_DELAY_TIME_LEFT_BEFORE_PLAYING_MUSIC && !m_already_playing_introductory_music)
                         {
                             Global.engine.GetCategory("nonstreamed music").SetVolume(Map.DEFAULT_VOLUME);
                             Global.soundBank.PlayCue("BgmTitle");
@@ -542,7 +542,7 @@ namespace Nucleon
                     {
                         team_icon = null;
                         Action.clear_causes();
-                        Action.Cause menu_after_icon_cause = Action.Cause.construct(menu_after_icon, Action.process_die_after_fade_in, 255, 0);
+                        Action.Cause menu_after_icon_cause = Action.Cause.construct(menu_after_icon, Action.process_die_after_fade_in, Map.MENU_BACKGROUND_FADE_RATE, 0);
                         menu_after_icon_cause.character = menu_after_icon;
                         Action.add_cause(menu_after_icon_cause);
 
@@ -553,7 +553,7 @@ namespace Nucleon
                     else if (!team_icon.is_alive())
                     {
                         team_icon = null;
-                        Action.Cause menu_after_icon_cause = Action.Cause.construct(menu_after_icon, Action.process_die_after_fade_in, 255, 0);
+                        Action.Cause menu_after_icon_cause = Action.Cause.construct(menu_after_icon, Action.process_die_after_fade_in, Map.MENU_BACKGROUND_FADE_RATE, 0);
                         menu_after_icon_cause.character = menu_after_icon;
                         Action.add_cause(menu_after_icon_cause);
                     }
@@ -566,7 +566,7 @@ namespace Nucleon
                     if (Map.delay_before_splash_screen == 0) // we are officially dead
                     {
                         Map.delay_before_splash_screen = -1;
-                        Action.Cause team_icon_cause = Action.Cause.construct(team_icon, Action.process_die_after_fade_in_and_out, 75, 1.25f);
+                        Action.Cause team_icon_cause = Action.Cause.construct(team_icon, Action.process_die_after_fade_in_and_out, Map.TEAM_ICON_FADE_RATE, Map.TEAM_ICON_DISPLAY_DURATION);
                         team_icon_cause.character = team_icon;
                         Action.add_cause(team_icon_cause);
                     }
@@ -606,7 +606,7 @@ namespace Nucleon
                             // The storage selector is first requested when the user presses start.
                             LoadSavedData();
 
-                            Action.Cause fadein_start_game_cause = Action.Cause.construct(fadeInStartGame, Action.process_die_after_fade_in, 800, 0.2f);
+                            Action.Cause fadein_start_game_cause = Action.Cause.construct(fadeInStartGame, Action.process_die_after_fade_in, Map.MENU_FADE_RATE, Map.MENU_DISPLAY_DURATION);
                             fadein_start_game_cause.character = fadeInStartGame;
                             Action.add_cause(fadein_start_game_cause);
                         }
@@ -747,7 +747,7 @@ namespace Nucleon
                                     credits_sprite_filler = new Sprite(Content, "creditscontent_03");
                                     credits_sprite_filler.set_position_y(credits_sprite_part_two.get_position_y() + credits_sprite_part_two.get_height());
 
-                                    credits_pause_before_scroll_duration = 1.5f;
+                                    credits_pause_before_scroll_duration = Map.CREDITS_SCREEN_PAUSE_BEFORE_SCROLL_DURATION;
                                 }
                                 else load_menu(false);
                                 break;
@@ -952,7 +952,7 @@ namespace Nucleon
                 Action.clear_causes();
                 if (nextCharacter != null)
                 {
-                    Action.Cause nextCharacterCause = Action.Cause.construct(nextCharacter, Action.process_die_after_fade_in, 800, 0.2f);
+                    Action.Cause nextCharacterCause = Action.Cause.construct(nextCharacter, Action.process_die_after_fade_in, Map.MENU_FADE_RATE, Map.MENU_DISPLAY_DURATION);
                     nextCharacterCause.character = nextCharacter;
                     Action.add_cause(nextCharacterCause);
                     character = null;
@@ -966,7 +966,7 @@ namespace Nucleon
                 character = null;
                 if (nextCharacter != null)
                 {
-                    Action.Cause nextCharacterCause = Action.Cause.construct(nextCharacter, Action.process_die_after_fade_in, 800, 0.2f);
+                    Action.Cause nextCharacterCause = Action.Cause.construct(nextCharacter, Action.process_die_after_fade_in, Map.MENU_FADE_RATE, Map.MENU_DISPLAY_DURATION);
                     nextCharacterCause.character = nextCharacter;
                     Action.add_cause(nextCharacterCause);
                 }

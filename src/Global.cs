@@ -299,7 +299,7 @@ namespace Nucleon
 		/// These are built when the static fields initialize, on first use of Global, before
 		/// initialize has been called.
 		/// </summary>
-		public static Character shadow1 = Character.construct("ElectronShadow01");
-		public static Character shadow2 = Character.construct("ElectronShadow02");
+		public static Character shadow1 = Character.construct(Map.ELECTRON_AFTERIMAGE_1);
+		public static Character shadow2 = Character.construct(Map.ELECTRON_AFTERIMAGE_2);
     }
 }

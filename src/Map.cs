@@ -120,9 +120,9 @@ namespace Nucleon
         public static float DEFAULT_VOLUME = 1.0f;
         public static float delay_before_splash_screen = 1.5f;
 
-        public static float apoc_energy_used_per_attack = 0.5f;
-        public static float ram_charge_rate = 0.03f;
-        public static float m_score_multiplier_increase_rate = 0.1f;
+        public static float apoc_energy_used_per_attack = DEFAULT_APOC_ENERGY_USED_PER_ATTACK;
+        public static float ram_charge_rate = DEFAULT_RAM_CHARGE_RATE;
+        public static float m_score_multiplier_increase_rate = DEFAULT_SCORE_MULTIPLIER_INCREASE_RATE;
 
 
         public static float apoc_combo_multiplier = 1f;
@@ -438,7 +438,7 @@ namespace Nucleon
 
             // Example: min(1280, 677.65) / 2 - 2 = 336.825 px. Enemies spawn on this ring, and it
             // is also the boundary radius.
-            MAP_RADIUS = (Math.Min( 1280f, 677.65f) / 2f) - 2f;
+            MAP_RADIUS = (Math.Min( MAP_WIDTH, 677.65f) / 2f) - 2f;
             Vector3 center_position = new Vector3(ELECTRON_START_POSITION_X, 360f, 0f);
 
             scale_map();
@@ -471,17 +471,17 @@ namespace Nucleon
             electron.set_texture_name( ELECTRON_TEXTURE_NAME );
             // The offset is half of the 480x270 frame, so the electron's position is the center of
             // its sprite.
-            electron.set_position_offset(480f / 2f, 270f / 2f);
+            electron.set_position_offset(ELECTRON_FRAME_WIDTH / 2f, ELECTRON_FRAME_HEIGHT / 2f);
             electron.set_scale(ELECTRON_SCALE);
 
-            Global.shadow1.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, 0f);
+            Global.shadow1.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, ELECTRON_START_POSITION_Z);
             Global.shadow1.set_frame_dimensions(ELECTRON_FRAME_WIDTH, ELECTRON_FRAME_HEIGHT);
-            Global.shadow1.set_position_offset(480f / 2f - 15f, 270f / 2f);
+            Global.shadow1.set_position_offset(ELECTRON_FRAME_WIDTH / 2f - 15f, ELECTRON_FRAME_HEIGHT / 2f);
             Global.shadow1.set_scale(ELECTRON_SCALE);
 
-            Global.shadow2.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, 0f);
+            Global.shadow2.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, ELECTRON_START_POSITION_Z);
             Global.shadow2.set_frame_dimensions(ELECTRON_FRAME_WIDTH, ELECTRON_FRAME_HEIGHT);
-            Global.shadow2.set_position_offset(480f / 2f - 15f, 270f / 2f);
+            Global.shadow2.set_position_offset(ELECTRON_FRAME_WIDTH / 2f - 15f, ELECTRON_FRAME_HEIGHT / 2f);
             Global.shadow2.set_scale(ELECTRON_SCALE);
 
             CollisionSolid boundary_solid = new Circle( 210 / 2f, Vector3.Zero, false );
@@ -553,7 +553,7 @@ namespace Nucleon
             Global.player_1.bind_control_action(Buttons.DPadLeft, move_left);
             Global.player_1.bind_control_action(Buttons.DPadRight, move_right);
 
-            electron.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, 0);
+            electron.set_position(ELECTRON_START_POSITION_X, ELECTRON_START_POSITION_Y, ELECTRON_START_POSITION_Z);
             Global.player_1.set_previous_state();
             // reset_parameters empties the difficulty queue. It must run before
             // set_difficulty_setting, which fills the queue at the end of this method.
@@ -636,8 +636,8 @@ namespace Nucleon
 
         public float gamma_randomness_const = 0.3f;
         public int gamma_duration = 30;
-        public float apoc_charge_rate = 0.01f;
-        public float m_neutron_spawn_points_goal = 1000000f;
+        public float apoc_charge_rate = DEFAULT_APOC_CHARGE_RATE;
+        public float m_neutron_spawn_points_goal = DEFAULT_NEUTRON_SPAWN_POINTS_GOAL;
 
         LinkedList<float> m_alpha_spawn_angles = new LinkedList<float>();
         LinkedList<float> m_beta_spawn_angles = new LinkedList<float>();
@@ -957,7 +957,7 @@ namespace Nucleon
                     Character neutron_skeleton = Character.construct();
                     neutron_skeleton.set_frame_dimensions(ELECTRON_FRAME_WIDTH - 30, ELECTRON_FRAME_HEIGHT);
                     neutron_skeleton.set_texture_name("neutron death sprite sheet");
-                    neutron_skeleton.set_position_offset((450 / 2), 270 / 2);
+                    neutron_skeleton.set_position_offset((ELECTRON_FRAME_WIDTH - 30) / 2, ELECTRON_FRAME_HEIGHT / 2);
                     neutron_skeleton.set_scale(NEUTRON_SCALE);
                     Global.load(neutron_skeleton);
                     Animation.Info neutron_death_animation_info = new Animation.Info( 0, 3, false );
@@ -971,7 +971,7 @@ namespace Nucleon
                     Action.Info neutron_death_action_info = new Action.Info( Action.die_after_magnitude_seconds, 0f, Character.State.Dying, Character.State.Dying );
                     // Four frames at 0.07 s keep the sprite alive for 0.28 s, matching animation
                     // frames 0 to 3.
-                    neutron_death_action_info.Magnitude = 4 * DEAD_NEUTRON_ANIMATION_FRAME_DURATION;
+                    neutron_death_action_info.Magnitude = DEAD_NEUTRON_ANIMATION_NUMBER_OF_FRAMES * DEAD_NEUTRON_ANIMATION_FRAME_DURATION;
                     neutron_skeleton.execute_action( neutron_death_action_info );
                     
                     remove_neutron(neutron);
@@ -1036,7 +1036,7 @@ namespace Nucleon
                         Global.soundBank.PlayCue("SfxProtonDeath");
                         proton_skeleton.set_frame_dimensions(ELECTRON_FRAME_WIDTH - 105, ELECTRON_FRAME_HEIGHT);
                         proton_skeleton.set_texture_name("proton death sprite sheet");
-                        proton_skeleton.set_position_offset((375f / 2f), 270 / 2);
+                        proton_skeleton.set_position_offset((ELECTRON_FRAME_WIDTH - 105) / 2f, ELECTRON_FRAME_HEIGHT / 2);
                         proton_skeleton.set_scale(PROTON_SCALE);
                         Global.load(proton_skeleton);
                         Animation.Info proton_death_animation_info = new Animation.Info( 0, 3, false );
@@ -1050,7 +1050,7 @@ namespace Nucleon
                         Action.Info proton_death_action_info = new Action.Info( Action.die_after_magnitude_seconds, 0f, Character.State.Dying, Character.State.Dying );
                         // Four frames at 0.15 s keep the sprite alive for 0.6 s, matching
                         // animation frames 0 to 3.
-                        proton_death_action_info.Magnitude = 4 * DEAD_PROTON_ANIMATION_FRAME_DURATION;
+                        proton_death_action_info.Magnitude = DEAD_PROTON_ANIMATION_NUMBER_OF_FRAMES * DEAD_PROTON_ANIMATION_FRAME_DURATION;
                         proton_skeleton.execute_action( proton_death_action_info );
 
                         // The death-animation sprite takes the proton's place, so the next passes

@@ -78,9 +78,9 @@ namespace Nucleon
 		{
 			// Speed drops by about 1.06 per second, so from 1.0 it falls below 0.1 in roughly 0.85
 			// s; shrinking then starts.
-			if (character.get_base_speed_modifier_x () >= 0.1f)
+			if (character.get_base_speed_modifier_x () >= Map.PARTICLE_EFFECT_SPEED_MODIFIER_MINIMUM_THRESHOLD)
 			{
-				float new_speed_modifier = character.get_base_speed_modifier_x () - ((0.95454545f * elapsed_time) / 0.9f);
+				float new_speed_modifier = character.get_base_speed_modifier_x () - ((Map.PARTICLE_EFFECT_DECELERATION_RATIO * elapsed_time) / Map.PARTICLE_EFFECT_SLOW_DOWN_DURATION);
 				character.set_base_speed_modifier (new_speed_modifier, new_speed_modifier, new_speed_modifier);
 			}
 			else if (character.get_scale () > 0)

@@ -883,15 +883,15 @@ namespace Nucleon
                 if (m_combo_score_alpha_color > 0)
                 {
                     Color text_color = fontColor;
-                    float combo_score_scale = Map.PARTICLE_EFFECT_SLOW_DOWN_DURATION * scale.X;
+                    float combo_score_scale = 0.9f * scale.X;
                     string combo_string = String.Format("{0,0:00}", m_combo.ToString()) + (m_combo > 1 ? " CHAINS!" : " CHAIN!");
                     string combo_score_string = "+" + String.Format("{0,0:00}", m_combo_score) + "   ";
                     // Shifts the score line to sit centered under the larger chain text, in units
                     // of 25 px.
-                    float combo_score_offset = (combo_string.Length * Map.TEAM_ICON_DISPLAY_DURATION - combo_score_string.Length) / 2f;
+                    float combo_score_offset = (combo_string.Length * 1.25f - combo_score_string.Length) / 2f;
                     text_color.A = (byte)m_combo_score_alpha_color;
 
-                    sprite_batch.DrawString(font, combo_string, scale * m_combo_score_position + position_offset, text_color, 0f, Vector2.Zero, combo_score_scale * Map.TEAM_ICON_DISPLAY_DURATION, SpriteEffects.None, 0f);
+                    sprite_batch.DrawString(font, combo_string, scale * m_combo_score_position + position_offset, text_color, 0f, Vector2.Zero, combo_score_scale * 1.25f, SpriteEffects.None, 0f);
                     sprite_batch.DrawString(font, combo_score_string, scale * m_combo_score_position + new Vector2(combo_score_offset * 25, 60) + position_offset, text_color, 0f, Vector2.Zero, combo_score_scale, SpriteEffects.None, 0f);
                 }
                 Action.Draw( camera, sprite_batch, position_offset, scale );
@@ -911,7 +911,7 @@ namespace Nucleon
             m_combo_score_display_duration_before_fade -= (float)game_time.ElapsedGameTime.TotalSeconds;
             if (m_combo_score_display_duration_before_fade < 0f)
             {
-                m_combo_score_alpha_color += (int)MathExt.round( Map.APOCALYPSE_FADE_RATE * m_combo_score_display_duration_before_fade );
+                m_combo_score_alpha_color += (int)MathExt.round( 450 * m_combo_score_display_duration_before_fade );
                 m_combo_score_display_duration_before_fade = 0f;
                 if(m_combo_score_alpha_color < 0)
                 {
@@ -1516,7 +1516,7 @@ namespace Nucleon
                 Vector2 move_direction = MathExt.get_vector( modified_theta );
 
                 {
-                    Color new_color = new Color( Math.Min( color.R + 50, 255 ), Math.Min( color.G + 50, 255 ), Math.Min( color.B + 50, 255 ), MENU_BACKGROUND_FADE_RATE );
+                    Color new_color = new Color( Math.Min( color.R + 50, 255 ), Math.Min( color.G + 50, 255 ), Math.Min( color.B + 50, 255 ), 255 );
                     string texture_name = "star_dust_0" + (Global.random.Next( 3 ) + 1).ToString();
 
                     spawn_particle_effect( texture_name, 1, ParticleEffect.Type.INNER_RING, position, new Vector3( move_direction, 0 ), new_color, get_jitter_speed_scale() * modified_speed, PARTICLE_EFFECT_INNER_RING_SCALE_RATIO, (PARTICLE_EFFECT_LIFE_DURATION + real_life_duration_jitter) * PARTICLE_EFFECT_INNER_RING_LIFE_DURATION_RATIO, PARTICLE_EFFECT_INNER_RING_FADE_DURATION_RATIO );
@@ -1805,7 +1805,7 @@ namespace Nucleon
             alpha.add_damagable_solid(solid);
 
             Animation.Info animation_info = new Animation.Info(0, 0, true);
-            animation_info.set_frame_duration(Map.LIGHTNING_BAR_FRAME_DURATION);
+            animation_info.set_frame_duration(0.1f);
             alpha.add_animation(Character.State.Running, animation_info);
             alpha.add_animation(Character.State.Idle, animation_info);
 
@@ -1814,7 +1814,7 @@ namespace Nucleon
 
             // While the scene is faded (player transparency below 255), new enemies start at the
             // same transparency and fade in, so they match the apocalypse flash.
-            if(Global.player_1.get_character().Transparency != MENU_BACKGROUND_FADE_RATE)
+            if(Global.player_1.get_character().Transparency != 255)
             {
                 alpha.Transparency = Global.player_1.get_character().Transparency;
                 Action.add_cause( Action.Cause.construct( alpha, Action.process_fade_in, APOCALYPSE_FADE_RATE, APOCALYPSE_WHITE_DURATION ) );
@@ -1843,14 +1843,14 @@ namespace Nucleon
             beta.add_damaging_solid(solid);
             beta.add_damagable_solid(solid);
             Animation.Info animation_info = new Animation.Info(0, 0, true);
-            animation_info.set_frame_duration(Map.LIGHTNING_BAR_FRAME_DURATION);
+            animation_info.set_frame_duration(0.1f);
             beta.add_animation(Character.State.Idle, animation_info);
 
             Action.Info action = new Action.Info( Action.beta_movement, 0f, Character.State.Idle, Character.State.Idle );
             action.set_rotation_speed( m_beta_rotation_speed );
             beta.execute_action( action );
 
-            if (Global.player_1.get_character().Transparency != MENU_BACKGROUND_FADE_RATE)
+            if (Global.player_1.get_character().Transparency != 255)
             {
                 beta.Transparency = Global.player_1.get_character().Transparency;
                 Action.add_cause( Action.Cause.construct( beta, Action.process_fade_in, APOCALYPSE_FADE_RATE, APOCALYPSE_WHITE_DURATION ) );
@@ -1879,13 +1879,13 @@ namespace Nucleon
             gamma.add_damaging_solid(solid);
             gamma.add_damagable_solid(solid);
             Animation.Info animation_info = new Animation.Info(0, 0, true);
-            animation_info.set_frame_duration(Map.LIGHTNING_BAR_FRAME_DURATION);
+            animation_info.set_frame_duration(0.1f);
             gamma.add_animation(Character.State.Idle, animation_info);
 
             Action.Info action = new Action.Info( Action.gamma_movement, 0f, Character.State.Idle, Character.State.Idle );
             gamma.execute_action( action );
 
-            if (Global.player_1.get_character().Transparency != MENU_BACKGROUND_FADE_RATE)
+            if (Global.player_1.get_character().Transparency != 255)
             {
                 gamma.Transparency = Global.player_1.get_character().Transparency;
                 Action.add_cause( Action.Cause.construct( gamma, Action.process_fade_in, APOCALYPSE_FADE_RATE, APOCALYPSE_WHITE_DURATION ) );
@@ -1908,7 +1908,7 @@ namespace Nucleon
             proton.add_physics_solid( solid );
             proton.add_damagable_solid(solid);
             Animation.Info animation_info = new Animation.Info(0, 0, true);
-            animation_info.set_frame_duration(Map.LIGHTNING_BAR_FRAME_DURATION);
+            animation_info.set_frame_duration(0.1f);
             proton.add_animation(Character.State.Idle, animation_info);
             proton.add_animation(Character.State.Dying, animation_info);
         }
@@ -1974,7 +1974,7 @@ namespace Nucleon
             neutron.add_physics_solid( solid );
             neutron.add_damagable_solid(solid);
             Animation.Info animation_info = new Animation.Info(0, 0, true);
-            animation_info.set_frame_duration(Map.LIGHTNING_BAR_FRAME_DURATION);
+            animation_info.set_frame_duration(0.1f);
             neutron.add_animation(Character.State.Idle, animation_info);
 
             Vector2 direction = MathExt.get_vector( angle );
@@ -1986,7 +1986,7 @@ namespace Nucleon
             // before reading its transparency.
             if(Global.player_1 != null)
             {
-                if (Global.player_1.get_character().Transparency != MENU_BACKGROUND_FADE_RATE)
+                if (Global.player_1.get_character().Transparency != 255)
                 {
                     neutron.Transparency = Global.player_1.get_character().Transparency;
                     Action.add_cause( Action.Cause.construct( neutron, Action.process_fade_in, APOCALYPSE_FADE_RATE, APOCALYPSE_WHITE_DURATION ) );
@@ -2256,7 +2256,7 @@ namespace Nucleon
         {
             m_combo_score = combo_score;
             m_combo = combo;
-            m_combo_score_alpha_color = MENU_BACKGROUND_FADE_RATE;
+            m_combo_score_alpha_color = 255;
             m_combo_score_display_duration_before_fade = Map.COMBO_SCORE_DISPLAY_DURATION_BEFORE_FADE;
             Global.num_units = 0;
         }

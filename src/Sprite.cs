@@ -104,8 +104,7 @@ namespace Nucleon
 
 		public Sprite(ContentManager content_manager, string texture_path_name, uint frame_width, uint frame_height, float scale, Vector3 position, Vector3 position_offset) : this(content_manager, texture_path_name, scale, position, position_offset)
 		{
-			m_frame_dimensions = new Dimension2D(frame_width, frame_height);
-			m_draw_region = new Rectangle(0, 0, (int)frame_width, (int)frame_height);
+			set_frame_dimensions(frame_width, frame_height);
 		}
 
 		

@@ -1403,15 +1403,14 @@ namespace Nucleon
 
                 XmlSerializer serial = new XmlSerializer(typeof(SaveGameData));
                 serial.Serialize(file, data);
-
-                // Close streams and containers
-                file.Close();                       // close stream
-                container.Dispose();                // close data container
-
-                complete_storage_action();
             }
             catch (Exception ex)
             {
+                Console.WriteLine("Error while saving data: " + ex.Message);
+            }
+            finally
+            {
+                // Close streams and containers
                 if (file != null)
                 {
                     file.Close();
@@ -1420,7 +1419,6 @@ namespace Nucleon
                 {
                     container.Dispose();
                 }
-                Console.WriteLine("Error while saving data: " + ex.Message);
                 complete_storage_action();
             }
         }
